@@ -1,0 +1,24 @@
+using System.Text.Json.Serialization;
+
+namespace Launcher.Api;
+
+[JsonSourceGenerationOptions(
+    PropertyNameCaseInsensitive = true,
+    PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+    UseStringEnumConverter = true
+)]
+[JsonSerializable(typeof(LauncherConfigDto))]
+[JsonSerializable(typeof(List<AnnouncementDto>))]
+[JsonSerializable(typeof(LauncherReleaseDto))]
+[JsonSerializable(typeof(PaginatedServersDto))]
+[JsonSerializable(typeof(ServerDto))]
+[JsonSerializable(typeof(List<ModReferenceDto>))]
+[JsonSerializable(typeof(ServerRefreshDto))]
+[JsonSerializable(typeof(ServerHistoryDto))]
+[JsonSerializable(typeof(ServerIntelligenceDto))]
+[JsonSerializable(typeof(LaunchManifestDto))]
+[JsonSerializable(typeof(AnalyticsEventRequestDto))]
+internal partial class PlatformApiJsonContext : JsonSerializerContext
+{
+}

@@ -1,0 +1,9 @@
+namespace Launcher.Core.Models;
+
+public sealed record ServerVisitSnapshot(
+    string ServerId,
+    string Name,
+    string Map,
+    int MaxPlayers,
+    IReadOnlyList<string> WorkshopModIds,
+    DateTimeOffset RecordedAt);
