@@ -1,0 +1,8 @@
+namespace Launcher.Core.Platform;
+
+public enum LauncherOperatingSystem
+{
+    Windows,
+    Linux,
+    MacOS
+}
