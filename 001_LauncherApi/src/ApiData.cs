@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Launcher.Core.Domain;
 
 namespace Launcher.Api;
 

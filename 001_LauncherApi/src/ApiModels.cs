@@ -40,3 +40,16 @@ public sealed record StructuredLaunchFieldsDto(
     List<ModReferenceDto> Mods,
     string ConnectProfile,
     List<string> ExtraAllowlistedFlags);
+
+/// <summary>
+/// A server's mod; Dependencies may be absent and is read as an empty list by the client.
+/// </summary>
+public sealed record ModReferenceDto(
+    string Provider,
+    string ExternalId,
+    string Name,
+    bool Required,
+    int LoadOrder,
+    List<string>? Dependencies);
+
+public sealed record ManifestSignatureDto(string Algorithm, string KeyId, string Value);

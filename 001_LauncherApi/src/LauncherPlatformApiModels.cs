@@ -17,30 +17,3 @@ public sealed record AnnouncementDto(
     string? LinkUrl,
     string? LinkLabel,
     bool Dismissible);
-
-/// <summary>
-/// Lists of announcements deserialize through PlatformApiJsonContext, but this record is not
-/// registered there.
-/// </summary>
-public sealed record DiscordLauncherConfigDto(
-    bool Enabled,
-    string ApplicationId,
-    string LargeImageKey);
-
-[JsonSourceGenerationOptions(
-    PropertyNameCaseInsensitive = true,
-    PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
-    UseStringEnumConverter = true,
-    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull)]
-[JsonSerializable(typeof(LauncherConfigDto))]
-[JsonSerializable(typeof(List<AnnouncementDto>))]
-[JsonSerializable(typeof(LauncherReleaseDto))]
-[JsonSerializable(typeof(PaginatedServersDto))]
-[JsonSerializable(typeof(ServerDto))]
-[JsonSerializable(typeof(List<ModReferenceDto>))]
-[JsonSerializable(typeof(ServerRefreshDto))]
-[JsonSerializable(typeof(ServerHistoryDto))]
-[JsonSerializable(typeof(ServerIntelligenceDto))]
-[JsonSerializable(typeof(LaunchManifestDto))]
-[JsonSerializable(typeof(AnalyticsEventRequestDto))]
-internal partial class PlatformApiJsonContext : JsonSerializerContext;

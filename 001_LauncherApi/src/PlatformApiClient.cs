@@ -99,6 +99,24 @@ public sealed partial class PlatformApiClient
     }
 
     /// <summary>
+    /// Syncs from the API; when that fails with an HTTP or JSON error and a backup catalogue is
+    /// set, the backup is read instead. The caller's cancellation still propagates.
+    /// </summary>
+    private async Task<CompactServerCatalogue> SyncCompactCatalogueAsync(
+        IProgress<(int Current, int? Total)>? progress,
+        CancellationToken ct)
+    {
+        try
+        {
+            return await SyncCompactCatalogueFromApiAsync(progress, ct);
+        }
+        catch (Exception ex) when (_backupCatalogueUri is not null && ex is HttpRequestException or JsonException)
+        {
+            return await DownloadCompactCatalogueSnapshotAsync(_backupCatalogueUri, progress, ct);
+        }
+    }
+
+    /// <summary>
     /// Prefers the single compact snapshot and falls back to paging the list endpoint.
     /// </summary>
     private async Task<CompactServerCatalogue> SyncCompactCatalogueFromApiAsync(

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-namespace Launcher.Api
+namespace Launcher.Api.Listings
 {
     public record LauncherConfigDto(
         string LauncherName,
-        LauncherRelease? Release,
+        LauncherReleaseDto? Release,
         List<ModReferenceDto> RecommendedMods,
         List<AnnouncementDto> ActiveAnnouncements,
         string Branding);
@@ -169,7 +169,7 @@ namespace Launcher.Api
     [System.Text.Json.Serialization.JsonSerializable(typeof(ServerIntelligenceDto))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(LaunchManifestDto))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(AnalyticsEventRequestDto))]
-    internal partial class PlatformApiJsonContext : System.Text.Json.Serialization.JsonSerializerContext
+    internal partial class ListingsJsonContext : System.Text.Json.Serialization.JsonSerializerContext
     {
     }
 }

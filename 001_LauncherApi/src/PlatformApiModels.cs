@@ -2,7 +2,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Launcher.Core.Services;
 
-namespace Launcher.Api;
+namespace Launcher.Api.Bundles;
 
 /// <summary>
 /// Bound through PlatformApiJsonContext, so JSON keys are camelCase (apiUrl, bundleBaseUrl) and
@@ -17,7 +17,7 @@ public sealed record LauncherConfigDto(
     string BundleDownloadUrl,
     string Signature,
     LauncherFeaturesDto Features,
-    LauncherUpdateDto Update);
+    LauncherReleaseDto Update);
 
 public sealed record AnnouncementDto(
     string Title,
@@ -42,7 +42,7 @@ public sealed record AnnouncementDto(
 [JsonSerializable(typeof(ServerIntelligenceDto))]
 [JsonSerializable(typeof(LaunchManifestDto))]
 [JsonSerializable(typeof(AnalyticsEventRequestDto))]
-internal partial class PlatformApiJsonContext : JsonSerializerContext;
+internal partial class BundlesJsonContext : JsonSerializerContext;
 
 /// <summary>
 /// Each switch that is missing from the JSON reads as false.

@@ -1,4 +1,6 @@
-namespace Launcher.Api;
+namespace Launcher.Api.Platform;
+
+public record GameDto(string Id, string Name);
 
 /// <summary>
 /// Optional members default so a payload that omits them still binds; Dismissible and Enabled

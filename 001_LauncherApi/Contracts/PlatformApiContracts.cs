@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace Launcher.Api;
+namespace Launcher.Api.Contracts;
 
 public record CatalogQueryDto(
     string? Query,
@@ -232,7 +232,7 @@ public record RegionOptionDto(string? Code, string Label, int Count);
 
 public record AccessFormResult(bool CanAccess, string Message, LaunchManifestDto? Manifest = null);
 
-public record CollectionDetailsDto(Guid Id, string Name, Source.SavedCollection[] Items);
+public record CollectionDetailsDto(Guid Id, string Name, LauncherCollectionItemDto[] Items);
 
 public record LauncherCollectionItemDto(long Steam_File_Id);
 

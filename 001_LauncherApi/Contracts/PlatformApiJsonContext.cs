@@ -3,8 +3,7 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Launcher.Core.Config;
-namespace Launcher.Api {
+namespace Launcher.Api.Contracts {
     [JsonSourceGenerationOptions(PropertyNameCaseInsensitive = true, PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase, UseStringEnumConverter = true, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull)]
     [JsonSerializable(typeof(LauncherConfigDto))]
     [JsonSerializable(typeof(List<AnnouncementDto>))]

@@ -7,7 +7,7 @@ using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
 using Launcher.Core;
 
-namespace Launcher.Api;
+namespace Launcher.Api.Contracts;
 
 /// <summary>
 /// Contract the launcher UI depends on; implementations map transport failures to
@@ -135,9 +135,10 @@ public class PlatformApiClient : IPlatformApiClient
         var refreshQuery = forceRefresh ? "+" : "";
         return await GetBoundedResponseAsync(
             $"{_baseUrl}/api/mods?q={query}{refreshQuery}",
-            response => response.Content.ReadFromJsonAsync(
+            body => JsonSerializer.DeserializeAsync(
+                body,
                 PlatformApiJsonContext.Default.ListModReferenceDto,
-                cancellationToken),
+                cancellationToken).AsTask(),
             cancellationToken)
             ?? [];
     }
@@ -331,7 +332,7 @@ public class PlatformApiClient : IPlatformApiClient
     /// </summary>
     private async Task<T?> GetBoundedResponseAsync<T>(
         string requestUri,
-        Func<HttpResponseMessage, Task<T?>> deserialize,
+        Func<Stream, Task<T?>> deserialize,
         CancellationToken cancellationToken)
     {
         // Two checks share this cap: the declared Content-Length up front and the running byte
@@ -369,9 +370,8 @@ public class PlatformApiClient : IPlatformApiClient
             if (buffer.Position != length)
                 throw new ApiRequestException("Catalog response length did not match its declaration.");
             buffer.Position = 0;
-            // The deserializer receives the response, not this buffer, so it reads the response
-            // content again rather than the counted bytes.
-            return await deserialize(response);
+            // The deserializer reads the counted bytes from this buffer, not the consumed response.
+            return await deserialize(buffer);
         }
         catch (Exception ex) when (ex is not ApiRequestException)
         {
