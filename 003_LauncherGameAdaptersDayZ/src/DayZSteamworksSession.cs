@@ -248,7 +248,7 @@ public sealed class DayZSteamworksSession : IDisposable
 
     public IReadOnlyList<string> GetInstalledWorkshopIds()
     {
-        return Array.Empty<string>();
+        return DayZPaths.InstalledWorkshopContentDirectories().Select(entry => entry.WorkshopId).ToList();
     }
 
     private static void EnsureSteamAppIdFile()

@@ -139,7 +139,7 @@ public sealed class DayZWorkshopContentService : IWorkshopContentService, IDispo
         }
 
         var localPaths = DayZPaths.InstalledWorkshopContentDirectories()
-            .ToDictionary(item => item.WorkshopId, item => item.Path, StringComparer.Ordinal);
+            .ToDictionary(item => item.WorkshopId, item => item.ContentPath, StringComparer.Ordinal);
 
         // The ids are de-duplicated so that a mod listed twice triggers only one metadata lookup.
         var steamIds = workshopMods

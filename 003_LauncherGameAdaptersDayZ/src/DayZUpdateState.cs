@@ -1,0 +1,8 @@
+namespace Launcher.GameAdapters.DayZ;
+
+public enum DayZUpdateState
+{
+    Unknown,
+    UpToDate,
+    UpdateRequired
+}
