@@ -122,5 +122,6 @@ public class DayZTests(SteamHomeFixture home)
         Assert.True(await session.UnsubscribeWorkshopItemAsync(3000000002));
         Assert.False((await session.GetWorkshopItemMetadataAsync(3000000002))!.IsSubscribed);
         Assert.False(await session.UnsubscribeWorkshopItemAsync(9));
+        Directory.Delete(Path.Combine(home.RootContent, "3000000002"), recursive: true);
     }
 }
