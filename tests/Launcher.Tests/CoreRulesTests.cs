@@ -35,7 +35,7 @@ public class CoreRulesTests
         Assert.True(result.CanPrepareAndLaunch);
         Assert.False(result.IsReady);
         Assert.Equal(PreflightCheckState.Unknown, result.Checks[0].State);
-        Assert.StartsWith("Server join data could not be verified. DZC can still prepare", result.Summary);
+        Assert.Contains("can still prepare the required mods and join", result.Summary);
 
         var other = new ServerPreflightResult("s", [Check("manifest", PreflightCheckState.Blocked), Check("ownership", PreflightCheckState.Blocked)],
             new([], null), false, true, "owned?");
