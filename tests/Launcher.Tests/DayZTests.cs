@@ -116,7 +116,8 @@ public class DayZTests(SteamHomeFixture home)
         Assert.Equal(1f, progress[^1]);
         Assert.True(Directory.Exists(Path.Combine(home.RootContent, "3000000002")));
         Assert.Contains("3000000002", session.GetInstalledWorkshopIds());
-        Assert.Equal((true, true), ((await session.GetWorkshopItemMetadataAsync(3000000002))!.IsSubscribed, (await session.GetWorkshopItemMetadataAsync(3000000002))!.IsInstalled));
+        var prepared = (await session.GetWorkshopItemMetadataAsync(3000000002))!;
+        Assert.Equal((true, true), (prepared.IsSubscribed, prepared.IsInstalled));
         Assert.False(await session.EnsureWorkshopItemAsync(9, null, CancellationToken.None));
 
         Assert.True(await session.UnsubscribeWorkshopItemAsync(3000000002));
