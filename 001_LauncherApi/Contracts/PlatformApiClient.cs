@@ -82,12 +82,15 @@ public class PlatformApiClient : IPlatformApiClient
     {
         var requestUri = $"{_baseUrl}/api/platform/announcements";
 
-        // This adds to the shared default headers on every call, so the header is repeated once
-        // per call on the same client instance rather than replaced.
-        _httpClient.DefaultRequestHeaders.TryAddWithoutValidation("X-Pelbenia-Init-Data", _initData);
         try
         {
-            var response = await _httpClient.GetFromJsonAsync(requestUri, PlatformApiJsonContext.Default.ListAnnouncementDto, cancellationToken);
+            // Set on the request itself rather than the shared defaults, so each call sends the
+            // header once and no call changes what another sends.
+            using var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
+            request.Headers.TryAddWithoutValidation("X-Pelbenia-Init-Data", _initData);
+            using var message = await _httpClient.SendAsync(request, cancellationToken);
+            message.EnsureSuccessStatusCode();
+            var response = await message.Content.ReadFromJsonAsync(PlatformApiJsonContext.Default.ListAnnouncementDto, cancellationToken);
             // A null body and any failure, including cancellation, both yield an empty list, so
             // callers cannot tell "no announcements" from an outage.
             return response ?? [];
@@ -103,10 +106,11 @@ public class PlatformApiClient : IPlatformApiClient
     {
         var requestUri = $"{_baseUrl}/api/platform/releases/latest";
 
-        _httpClient.DefaultRequestHeaders.TryAddWithoutValidation("X-Pelbenia-Init-Data", _initData);
         try
         {
-            var response = await _httpClient.GetAsync(requestUri, cancellationToken);
+            using var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
+            request.Headers.TryAddWithoutValidation("X-Pelbenia-Init-Data", _initData);
+            using var response = await _httpClient.SendAsync(request, cancellationToken);
             // A 404 means no release is published and is reported as null instead of an error; it
             // must be checked before EnsureSuccessStatusCode, which would throw.
             if (response.StatusCode == HttpStatusCode.NotFound)
@@ -132,7 +136,7 @@ public class PlatformApiClient : IPlatformApiClient
         var query = Uri.EscapeDataString((searchQuery ?? string.Empty).Trim());
         // The marker is appended after the escaped text, so it reaches the server unescaped and
         // separate from the user's query.
-        var refreshQuery = forceRefresh ? "+" : "";
+        var refreshQuery = forceRefresh ? "&refresh=true" : "";
         return await GetBoundedResponseAsync(
             $"{_baseUrl}/api/mods?q={query}{refreshQuery}",
             body => JsonSerializer.DeserializeAsync(
@@ -163,7 +167,7 @@ public class PlatformApiClient : IPlatformApiClient
     {
         // The address is escaped as a whole so a host:port value survives as one query value.
         var query = Uri.EscapeDataString(connectionReference);
-        var response = await _httpClient.GetAsync(
+        using var response = await _httpClient.GetAsync(
             $"{_baseUrl}/api/servers/{id}/refresh?addr={query}",
             cancellationToken);
         // 404 and 429 get readable messages; other non-success codes surface as
@@ -184,7 +188,7 @@ public class PlatformApiClient : IPlatformApiClient
         Guid id,
         CancellationToken cancellationToken = default)
     {
-        var response = await _httpClient.GetAsync(
+        using var response = await _httpClient.GetAsync(
             $"{_baseUrl}/api/servers/{id}/history",
             cancellationToken);
         if (response.StatusCode == HttpStatusCode.NotFound)
@@ -200,7 +204,7 @@ public class PlatformApiClient : IPlatformApiClient
         Guid id,
         CancellationToken cancellationToken = default)
     {
-        var response = await _httpClient.GetAsync(
+        using var response = await _httpClient.GetAsync(
             $"{_baseUrl}/api/servers/{id}/intelligence",
             cancellationToken);
         if (response.StatusCode == HttpStatusCode.NotFound)
@@ -244,7 +248,7 @@ public class PlatformApiClient : IPlatformApiClient
             clientVersion);
         // Headers-only completion lets the status be checked before the body is read; the body is
         // then streamed by ReadFromJsonAsync.
-        var response = await _httpClient.SendAsync(
+        using var response = await _httpClient.SendAsync(
             request,
             HttpCompletionOption.ResponseHeadersRead,
             cancellationToken);
@@ -281,15 +285,16 @@ public class PlatformApiClient : IPlatformApiClient
             // source-generated context.
             return await _httpClient.GetFromJsonAsync<List<Core.CloudProfile>>($"{_baseUrl}/api/profiles", cancellationToken) ?? [];
         }
-        catch
+        catch (Exception ex)
         {
+            _logService.LogNetworkFailure($"{_baseUrl}/api/profiles", ex);
             return [];
         }
     }
 
     public async Task<Core.CloudProfile> UpsertProfileAsync(Core.CloudProfile profile, CancellationToken cancellationToken = default)
     {
-        var response = await _httpClient.PostAsJsonAsync($"{_baseUrl}/api/profiles", profile, cancellationToken);
+        using var response = await _httpClient.PostAsJsonAsync($"{_baseUrl}/api/profiles", profile, cancellationToken);
         response.EnsureSuccessStatusCode();
         // An empty response body falls back to the profile that was sent, so callers always
         // receive a non-null profile.
@@ -298,7 +303,7 @@ public class PlatformApiClient : IPlatformApiClient
 
     public async Task<bool> DeleteProfileAsync(Guid id, CancellationToken cancellationToken = default)
     {
-        var response = await _httpClient.DeleteAsync($"{_baseUrl}/api/profiles/{id}", cancellationToken);
+        using var response = await _httpClient.DeleteAsync($"{_baseUrl}/api/profiles/{id}", cancellationToken);
         // Failures are reported as false rather than thrown; transport exceptions still propagate.
         return response.IsSuccessStatusCode;
     }
@@ -317,7 +322,7 @@ public class PlatformApiClient : IPlatformApiClient
                 payload ?? new Dictionary<string, string?>(),
                 appVersion ?? LauncherVersion.Version);
 
-            await _httpClient.PostAsJsonAsync($"{_baseUrl}/api/analytics/events", requestBody, PlatformApiJsonContext.Default.AnalyticsEventRequestDto);
+            using var response = await _httpClient.PostAsJsonAsync($"{_baseUrl}/api/analytics/events", requestBody, PlatformApiJsonContext.Default.AnalyticsEventRequestDto);
         }
         catch (Exception ex)
         {
@@ -338,10 +343,11 @@ public class PlatformApiClient : IPlatformApiClient
         // Two checks share this cap: the declared Content-Length up front and the running byte
         // count while streaming, since the declaration alone is not enforced by the transport.
         const int maxBytes = Core.WireLimits.MaxCatalogBytes;
-        _httpClient.DefaultRequestHeaders.TryAddWithoutValidation("X-Pelbenia-Init-Data", _initData);
         try
         {
-            using var response = await _httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            using var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
+            request.Headers.TryAddWithoutValidation("X-Pelbenia-Init-Data", _initData);
+            using var response = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
             response.EnsureSuccessStatusCode();
             var length = response.Content.Headers.ContentLength
                 ?? throw new ApiRequestException("Catalog response must declare its content length.");

@@ -134,6 +134,10 @@ public sealed partial class PlatformApiClient
         {
             throw;
         }
+        catch (OperationCanceledException)
+        {
+            // The HTTP client's own timeout, not the caller's cancellation.
+        }
         catch (HttpRequestException)
         {
             // Compatibility path while the optional compact snapshot rolls out.

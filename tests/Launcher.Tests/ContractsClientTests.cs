@@ -24,10 +24,17 @@ public class ContractsClientTests(PlatformApiStubFixture stub) : IClassFixture<P
     [Fact]
     public async Task Config_current_announcements_and_latest_release()
     {
-        var client = Client();
+        var initData = new List<string>();
+        var client = Client(request =>
+        {
+            initData.Add(string.Join(",", request.Headers.TryGetValues("X-Pelbenia-Init-Data", out var values) ? values : []));
+            return null;
+        });
         Assert.Equal("1.5.0", (await client.GetLauncherConfigAsync()).LatestVersion);
         Assert.Equal([1], (await client.GetAnnouncementsAsync()).Select(a => a.Id));
+        Assert.Equal([1], (await client.GetAnnouncementsAsync()).Select(a => a.Id));
         var release = (await client.GetLatestReleaseAsync())!;
+        Assert.Equal(["", "init-data", "init-data", "init-data"], initData);
         Assert.Equal(("1.5.0", true, 0L), (release.LatestVersion, release.ToUpdateInfo().Mandatory, release.ToUpdateInfo().Downloaded));
         Assert.Empty(await Client(path: "/down").GetAnnouncementsAsync());
         Assert.Null(await Client(path: "/down").GetLatestReleaseAsync());
@@ -36,7 +43,9 @@ public class ContractsClientTests(PlatformApiStubFixture stub) : IClassFixture<P
     [Fact]
     public async Task ModSearch_reads_the_counted_body()
     {
-        var mods = await Client().GetModReferencesAsync(forceRefresh: true, searchQuery: " namalsk ");
+        Uri? sent = null;
+        var mods = await Client(request => { sent = request.RequestUri; return null; }).GetModReferencesAsync(forceRefresh: true, searchQuery: " namalsk ");
+        Assert.Equal("?q=namalsk&refresh=true", sent!.Query);
         Assert.Equal(["2289456201", "2289461232"], mods.Select(m => m.WorkshopId));
     }
 
