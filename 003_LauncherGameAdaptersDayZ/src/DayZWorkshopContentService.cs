@@ -495,8 +495,17 @@ public sealed class DayZWorkshopContentService : IWorkshopContentService, IDispo
                 return false;
             }
 
+            // Both pipes are drained, so SteamCMD never blocks on a full one; a cancelled download
+            // ends the started SteamCMD with it.
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            using var stop = ct.Register(() => process.Kill(entireProcessTree: true));
             await process.WaitForExitAsync(ct);
             return process.ExitCode == 0;
+        }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
         }
         catch
         {

@@ -115,5 +115,12 @@ public class WorkshopContentServiceTests(SteamHomeFixture home)
         Assert.Equal(["checking", "download", "installed", "done"], await Stages(service, Mod("4000000005", 0)));
         Assert.True(Directory.Exists(Path.Combine(home.Home, "steamcmd", "steamapps", "workshop", "content", "221100", "4000000005")));
         Assert.Contains("4000000005", await service.GetInstalledWorkshopIdsAsync());
+
+        // A SteamCMD that writes more than a pipe holds before it downloads.
+        var chatty = Path.Combine(home.Home, "steamcmd", "chatty");
+        File.WriteAllText(chatty, $"#!/usr/bin/env bash\nseq 100000\nseq 100000 >&2\nexec \"{steamCmd}\" \"$@\"\n");
+        File.SetUnixFileMode(chatty, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        using var chattyService = new DayZWorkshopContentService(steamCmdPath: chatty, allowDownloads: true, preferSteamworks: false);
+        Assert.Equal(["checking", "download", "installed", "done"], await Stages(chattyService, Mod("4000000006", 0)).WaitAsync(TimeSpan.FromSeconds(30)));
     }
 }
