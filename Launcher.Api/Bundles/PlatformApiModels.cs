@@ -5,7 +5,7 @@ using Launcher.Core.Services;
 namespace Launcher.Api.Bundles;
 
 /// <summary>
-/// Bound through PlatformApiJsonContext, so JSON keys are camelCase (apiUrl, bundleBaseUrl) and
+/// Bound through BundlesJsonContext, so JSON keys are camelCase (apiUrl, bundleBaseUrl) and
 /// matched case-insensitively on read.
 /// </summary>
 public sealed record LauncherConfigDto(

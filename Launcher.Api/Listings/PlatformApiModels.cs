@@ -139,7 +139,7 @@ namespace Launcher.Api.Listings
         bool PlayerEconomyEligible);
 
     /// <summary>
-    /// Serialized through PlatformApiJsonContext, which omits null properties on write, so an event
+    /// Serialized through ListingsJsonContext, which omits null properties on write, so an event
     /// with no ServerId, ModId, Success, ErrorStage, ErrorCode or DurationMs sends only "type". Any
     /// new record must also be registered there with a JsonSerializable attribute or the
     /// source-generated context cannot handle it.
