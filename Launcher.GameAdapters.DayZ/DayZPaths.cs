@@ -32,7 +32,7 @@ public static class DayZPaths
     {
         foreach (var library in SteamLibraryFolders())
         {
-            yield return Path.Combine(library, "steamapps", "workshop", "content", "221100");
+            yield return Path.Combine(library, "steamapps", "workshop", "content", DayZSteamworksSession.DayZAppId.ToString());
         }
     }
 
@@ -65,7 +65,7 @@ public static class DayZPaths
                 // workshop root is built under it, preferring the library that actually holds the
                 // game.
                 var library = Directory.GetParent(installDir)?.Parent;
-                if (library is not null) return Path.Combine(library.FullName, "workshop", "content", "221100");
+                if (library is not null) return Path.Combine(library.FullName, "workshop", "content", DayZSteamworksSession.DayZAppId.ToString());
             }
             catch
             {

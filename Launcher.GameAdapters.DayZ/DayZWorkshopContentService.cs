@@ -482,7 +482,7 @@ public sealed class DayZWorkshopContentService : IWorkshopContentService, IDispo
             var psi = new ProcessStartInfo
             {
                 FileName = _steamCmdPath!,
-                ArgumentList = { "+login", "anonymous", "+workshop_download_item", "221100", workshopId, "+quit" },
+                ArgumentList = { "+login", "anonymous", "+workshop_download_item", DayZSteamworksSession.DayZAppId.ToString(), workshopId, "+quit" },
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
