@@ -116,8 +116,7 @@ public class PlatformApiClient : IPlatformApiClient
             if (response.StatusCode == HttpStatusCode.NotFound)
                 return null;
             response.EnsureSuccessStatusCode();
-            var snapshot = await response.Content.ReadFromJsonAsync(PlatformApiJsonContext.Default.LauncherReleaseDto, cancellationToken);
-            return snapshot;
+            return await response.Content.ReadFromJsonAsync(PlatformApiJsonContext.Default.LauncherReleaseDto, cancellationToken);
         }
         catch (HttpRequestException ex)
         {
@@ -224,7 +223,6 @@ public class PlatformApiClient : IPlatformApiClient
         string? username,
         CancellationToken cancellationToken = default)
     {
-        var clientVersion = Core.LauncherVersion.Version;
         // Fields are named in snake_case by hand because an anonymous object is serialized with
         // the default options, not with the camelCase context.
         using var request = new HttpRequestMessage(
@@ -245,7 +243,7 @@ public class PlatformApiClient : IPlatformApiClient
             _initData);
         request.Headers.TryAddWithoutValidation(
             "X-Pelbenia-Launcher-Version",
-            clientVersion);
+            Core.LauncherVersion.Version);
         // Headers-only completion lets the status be checked before the body is read; the body is
         // then streamed by ReadFromJsonAsync.
         using var response = await _httpClient.SendAsync(
@@ -268,7 +266,7 @@ public class PlatformApiClient : IPlatformApiClient
         {
             return await _httpClient.GetFromJsonAsync($"{_baseUrl}/api/servers/{serverPk}", PlatformApiJsonContext.Default.ServerDto, cancellationToken);
         }
-        catch (HttpRequestException ex) when (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
+        catch (HttpRequestException ex) when (ex.StatusCode == HttpStatusCode.NotFound)
         {
             _logService.LogAppError($"Server not found: {serverPk}");
             return null;

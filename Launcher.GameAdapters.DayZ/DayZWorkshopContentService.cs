@@ -89,9 +89,8 @@ public sealed class DayZWorkshopContentService : IWorkshopContentService, IDispo
                 metadata?.Title,
                 nameHints is not null && nameHints.TryGetValue(workshopId, out var hinted) ? hinted : null,
                 workshopId);
-            var localPath = path;
-            var sizeBytes = await Task.Run(() => DayZPaths.DirectorySizeBytes(localPath), cancellationToken);
-            var lastChanged = await Task.Run(() => DayZPaths.DirectoryLastChangedAt(localPath), cancellationToken);
+            var sizeBytes = await Task.Run(() => DayZPaths.DirectorySizeBytes(path), cancellationToken);
+            var lastChanged = await Task.Run(() => DayZPaths.DirectoryLastChangedAt(path), cancellationToken);
 
             mods.Add(new WorkshopInstalledMod(
                 workshopId,

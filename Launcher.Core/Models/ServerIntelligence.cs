@@ -49,8 +49,7 @@ public static class PopulationHistoryGraph
 
         var sums = new int[safeCount];
         var counts = new int[safeCount];
-        var span = to - from;
-        var spanTicks = span.Ticks;
+        var spanTicks = (to - from).Ticks;
         if (spanTicks <= 0)
             return Array.Empty<int>();
 
